@@ -206,9 +206,9 @@ namespace NSubtitles
         public void Pause()
         {
             state = PlaybackState.Stopped;
-            // Saves the current playback position so a later Play resumes from it; timers already
-            // pending still fire but TimerEvent ignores them while stopped.
-            ms = GetTime() - ms_at_play;
+            // Saves the current playback position so a later Play resumes from it; Seek makes the
+            // pending timer fire at once while stopped, where TimerEvent ignores it.
+            Seek(GetTime() - ms_at_play);
         }
 
         public void Stop()
