@@ -21,8 +21,8 @@ namespace NSubtitles.Tests
         }
 
         /// <summary>
-        /// Waits, at most five seconds, for count callbacks, then a little longer so that any
-        /// extra one shows, and returns all received so far.
+        /// Waits for count callbacks, giving up when none arrives for five seconds, then a little
+        /// longer so that any extra one shows, and returns all received so far.
         /// </summary>
         public string[] WaitFor(int count)
         {
