@@ -35,14 +35,11 @@ namespace NSubtitles
                     switch (state)
                     {
                         case ParseState.SubNumber:
-                            // Only a line whose leading number equals the next expected counter
-                            // starts a block, so blocks out of sequence are skipped until the
-                            // counter matches.
-                            if (Convert.ToInt32(s.Split(new char[] { ':', ',', ' ' })[0], 10) == video_counter)
-                            {
-                                video_counter++;
-                                state = ParseState.Time;
-                            }
+                            // A line that starts with a number starts a block, whatever the
+                            // number, so a gap in the numbering or a malformed time line before
+                            // it loses no later block.
+                            video_counter = Convert.ToInt32(s.Split(new char[] { ':', ',', ' ' })[0], 10);
+                            state = ParseState.Time;
                             break;
                         case ParseState.Time:
                             ss = s.Split(new char[] { ':', ',', ' ' });

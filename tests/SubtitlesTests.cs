@@ -34,21 +34,20 @@ namespace NSubtitles.Tests
         }
 
         [Fact]
-        public void ParserSkipsOutOfSequenceBlocksAndBadLinesAndKeepsLastBlock()
+        public void ParserSkipsBadLinesAndKeepsBlocksAfterGapsAndLastBlock()
         {
             string path = WriteTemp(
                 "1\n00:00:01,000 --> 00:00:02,000\nfirst\n\n" +
                 "not a number\n" +
-                "3\n00:00:05,000 --> 00:00:06,000\nout of sequence\n\n" +
-                "2\n00:00:03,000 --> 00:00:04,000\nlast");
+                "3\n00:00:03,000 --> 00:00:04,000\nafter gap\n\n" +
+                "4\n00:00:0x,000 --> 00:00:06,000\nbad time\n\n" +
+                "5\n00:00:07,000 --> 00:00:08,000\nlast");
 
             List<Subtitle> subs = SubRipParser.ParseSrtFile(path);
             File.Delete(path);
 
-            Assert.Equal(2, subs.Count);
-            Assert.Equal("first", subs[0].Text);
-            Assert.Equal("last", subs[1].Text);
-            Assert.Equal(3000, subs[1].Begin.Time);
+            Assert.Equal(new[] { "first", "after gap", "last" }, subs.ConvertAll(sub => sub.Text));
+            Assert.Equal(7000, subs[2].Begin.Time);
         }
 
         [Fact]
