@@ -154,17 +154,20 @@ namespace NSubtitles
         #region player
         public void Seek(long milliseconds_from_beginning)
         {
-            // Makes any pending timer fire at once; it takes effect only if still Playing, since
-            // TimerEvent ignores it otherwise.
+            // Cancels any pending timer; while Playing, playback goes on from the new position.
+            bool was_playing = (state == PlaybackState.Playing);
+            state = PlaybackState.Stopped;
             if (timer != null)
-                timer.Change(0, Timeout.Infinite);
+                timer.Dispose();
             ms = milliseconds_from_beginning;
+            if (was_playing)
+                Play();
         }
 
         public void Play()
         {
-            // play_from can return -1 for an End at index 0, which Keys[-1] would turn into
-            // ArgumentOutOfRangeException, so the call and its use are wrapped together here.
+            // play_from returns -1 past the last action; an index error from it ends Play the
+            // same way.
             try
             {
                 last_sa = play_from(ms);
@@ -205,10 +208,13 @@ namespace NSubtitles
 
         public void Pause()
         {
-            state = PlaybackState.Stopped;
-            // Saves the current playback position so a later Play resumes from it; Seek makes the
-            // pending timer fire at once while stopped, where TimerEvent ignores it.
-            Seek(GetTime() - ms_at_play);
+            // Saves the current playback position so a later Play resumes from it; Seek cancels the
+            // pending timer. While not playing, the position saved before stays.
+            if (state == PlaybackState.Playing)
+            {
+                state = PlaybackState.Stopped;
+                Seek(GetTime() - ms_at_play);
+            }
         }
 
         public void Stop()
@@ -296,8 +302,10 @@ namespace NSubtitles
 
         private void setTimer(long ms, SubtitleAction subtitle)
         {
-            // Each action gets a new one-shot Timer; the field keeps only the latest, and Seek
-            // acts only on that one.
+            // Each action gets a new one-shot Timer; the field keeps only the latest, and the one
+            // before it is released, which also cancels it if still pending.
+            if (timer != null)
+                timer.Dispose();
             timer = new Timer(new TimerCallback(TimerEvent), subtitle, ms, Timeout.Infinite);
         }
 
@@ -312,9 +320,9 @@ namespace NSubtitles
         {
             int i = 0;
 
-            // Finds the first action at or after ms; if that is an End, steps back one so the
-            // matching Begin fires again and the text shows mid-subtitle. Example: actions at 100
-            // Begin and 500 End, ms 300 gives the End's index minus one, so the Begin at 100.
+            // Finds the first action at or after ms; if that is an End, steps back to its matching
+            // Begin so it fires again and the text shows mid-subtitle. Example: actions at 100
+            // Begin and 500 End, ms 300 gives the Begin at 100.
             for (i = 0; (i < subtitles_action.Keys.Count) &&
                         (ms > subtitles_action.Keys[i].Time); ++i) { }
 
@@ -322,7 +330,7 @@ namespace NSubtitles
                 // We are at the end of the list
                 i = -1;
             else if (subtitles_action.Keys[i].Action == SubtitleActionE.SubtitleEnd)
-                i--;
+                i = subtitles_action.IndexOfValue(((Subtitle)subtitles_action.Keys[i].Subtitle).Begin);
 
             return i;
         }

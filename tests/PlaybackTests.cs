@@ -50,6 +50,8 @@ namespace NSubtitles.Tests
             subs.Play();
             Thread.Sleep(400);
             subs.Pause();
+            Thread.Sleep(400);
+            subs.Pause();
             subs.Play();
 
             RecordingOwner sought = new RecordingOwner();
@@ -59,6 +61,19 @@ namespace NSubtitles.Tests
 
             Assert.Equal(new[] { "B:one", "B:one", "E:one" }, paused.WaitFor(3));
             Assert.Equal(new[] { "B:one", "E:one" }, sought.WaitFor(2));
+        }
+
+        [Fact]
+        public void SeekDuringPlaybackGoesOnWithTheSubtitleShowingThere()
+        {
+            RecordingOwner owner = new RecordingOwner();
+            CSubtitles subs = Make(owner, 200, 700, "two", 500, 1000, "three");
+
+            subs.Play();
+            Thread.Sleep(100);
+            subs.Seek(800);
+
+            Assert.Equal(new[] { "B:three", "E:three" }, owner.WaitFor(2));
         }
 
         [Fact]
