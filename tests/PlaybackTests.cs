@@ -6,6 +6,13 @@ namespace NSubtitles.Tests
 {
     public class PlaybackTests
     {
+        static PlaybackTests()
+        {
+            // The timers' callbacks run on the thread pool, which the test runner's blocked
+            // threads would otherwise starve for hundreds of milliseconds at start.
+            ThreadPool.SetMinThreads(8, 8);
+        }
+
         private static CSubtitles Make(RecordingOwner owner, params object[] subs)
         {
             CSubtitles ret = new CSubtitles();
