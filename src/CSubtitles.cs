@@ -111,11 +111,9 @@ namespace NSubtitles
             subtitles_action = new SortedList<SubtitleAction, SubtitleAction>(com_sa);
             subtitles = new SortedList<Subtitle, Subtitle>(com_s);
 
-            int i = 0;
-
-            for (i = 0; i < aux_subtitles.Count; ++i)
+            for (int i = 0; i < aux_subtitles.Count; ++i)
             {
-                Subtitle sub = (Subtitle)aux_subtitles.Keys[i];
+                Subtitle sub = aux_subtitles.Keys[i];
 
                 if (i != index)
                     Add(sub);
@@ -124,11 +122,11 @@ namespace NSubtitles
 
         public Subtitle GetByIndex(int index)
         {
-            return ((Subtitle)subtitles.Keys[index]);
+            return subtitles.Keys[index];
         }
         public Subtitle this[int index]
         {
-            get { return ((Subtitle)subtitles.Keys[index]); }
+            get { return subtitles.Keys[index]; }
         }
 
         public int Count
@@ -143,10 +141,10 @@ namespace NSubtitles
 
         public void ExportToSubRipFile(string filename)
         {
-            System.Collections.Generic.List<Subtitle> subs = new List<Subtitle>();
+            List<Subtitle> subs = new List<Subtitle>();
             for (int i = 0; i < subtitles.Count; ++i)
             {
-                subs.Add((Subtitle)subtitles.Keys[i]);
+                subs.Add(subtitles.Keys[i]);
             }
             SubRipParser.WriteFile(filename, subs);
         }
@@ -172,7 +170,7 @@ namespace NSubtitles
             {
                 last_sa = play_from(ms);
             }
-            catch (System.ArgumentOutOfRangeException)
+            catch (ArgumentOutOfRangeException)
             {
                 // Nothing to do.
                 return;
@@ -191,7 +189,7 @@ namespace NSubtitles
 
             Thread.Sleep(50);
 
-            SubtitleAction sa = (SubtitleAction)subtitles_action.Keys[last_sa];
+            SubtitleAction sa = subtitles_action.Keys[last_sa];
             state = PlaybackState.Playing;
             // last_sa now points to the action after the one the timer will deliver; TimerEvent
             // reads from there.
@@ -260,8 +258,7 @@ namespace NSubtitles
                     {
                         Trace.WriteLine("Last " + last_sa);
 
-                        SubtitleAction next_sa =
-                            (SubtitleAction)subtitles_action.Keys[last_sa];
+                        SubtitleAction next_sa = subtitles_action.Keys[last_sa];
 
                         last_sa++;
 

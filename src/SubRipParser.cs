@@ -25,7 +25,7 @@ namespace NSubtitles
             string s;
             string[] ss;
 
-            text = string.Format("");
+            text = string.Empty;
 
             ParseState state = ParseState.SubNumber;
             
@@ -65,7 +65,7 @@ namespace NSubtitles
                                 state = ParseState.SubNumber;
                                 begin = 0;
                                 end = 0;
-                                text = string.Format("");
+                                text = string.Empty;
                             }
                             else if (text.Length != 0)
                             {
@@ -73,7 +73,7 @@ namespace NSubtitles
                             }
                             else
                             {
-                                text = string.Format("{0}", s);
+                                text = s;
                             }
                             break;
                     }
