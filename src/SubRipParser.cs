@@ -46,13 +46,13 @@ namespace NSubtitles
                             // Splitting "00:01:02,500 --> 00:01:04,000" on ':', ',' and ' ' gives
                             // fields 0-3 for the begin and 5-8 for the end, with field 4 the
                             // arrow; for example 0*3600000 + 1*60000 + 2*1000 + 500 = 62500 ms.
-                            begin = Convert.ToInt64(ss[0], 10) * 3600000 +
-                                Convert.ToInt64(ss[1], 10) * 60000 +
-                                Convert.ToInt64(ss[2], 10) * 1000 +
+                            begin = Convert.ToInt64(ss[0], 10) * TimeSpan.MillisecondsPerHour +
+                                Convert.ToInt64(ss[1], 10) * TimeSpan.MillisecondsPerMinute +
+                                Convert.ToInt64(ss[2], 10) * TimeSpan.MillisecondsPerSecond +
                                 Convert.ToInt64(ss[3], 10);
-                            end = Convert.ToInt64(ss[5], 10) * 3600000 +
-                                Convert.ToInt64(ss[6], 10) * 60000 +
-                                Convert.ToInt64(ss[7], 10) * 1000 +
+                            end = Convert.ToInt64(ss[5], 10) * TimeSpan.MillisecondsPerHour +
+                                Convert.ToInt64(ss[6], 10) * TimeSpan.MillisecondsPerMinute +
+                                Convert.ToInt64(ss[7], 10) * TimeSpan.MillisecondsPerSecond +
                                 Convert.ToInt64(ss[8], 10);
                             state = ParseState.Text;
                             break;
@@ -101,9 +101,8 @@ namespace NSubtitles
             int video_counter = 1;
             foreach (Subtitle sub in subs)
             {
-                // Milliseconds times 10000 gives TimeSpan ticks of 100 ns.
-                TimeSpan ts1 = new TimeSpan(sub.Begin.Time * 10000);
-                TimeSpan ts2 = new TimeSpan(sub.End.Time * 10000);
+                TimeSpan ts1 = new TimeSpan(sub.Begin.Time * TimeSpan.TicksPerMillisecond);
+                TimeSpan ts2 = new TimeSpan(sub.End.Time * TimeSpan.TicksPerMillisecond);
                 tw.WriteLine(video_counter.ToString());
                 // Fields are written without zero padding, for example "0:1:2,5" for 62005 ms;
                 // ParseSrtFile reads that back, since it converts each field as a number. Hours
