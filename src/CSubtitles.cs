@@ -297,13 +297,13 @@ namespace NSubtitles
             }
         }
 
-        private void setTimer(long ms, SubtitleAction subtitle)
+        private void setTimer(long delay_ms, SubtitleAction action)
         {
             // Each action gets a new one-shot Timer; the field keeps only the latest, and the one
             // before it is released, which also cancels it if still pending.
             if (timer != null)
                 timer.Dispose();
-            timer = new Timer(new TimerCallback(TimerEvent), subtitle, ms, Timeout.Infinite);
+            timer = new Timer(new TimerCallback(TimerEvent), action, delay_ms, Timeout.Infinite);
         }
 
         private long GetTime()

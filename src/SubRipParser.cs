@@ -18,7 +18,7 @@ namespace NSubtitles
         public static List<Subtitle> ParseSrtFile(string filename)
         {
             List<Subtitle> subs = new List<Subtitle>();
-            int video_counter = 1;
+            int subtitle_number = 1;
             string text;
             StreamReader sr = new StreamReader(filename);
             long begin = 0, end = 0;
@@ -38,7 +38,7 @@ namespace NSubtitles
                             // A line that starts with a number starts a block, whatever the
                             // number, so a gap in the numbering or a malformed time line before
                             // it loses no later block.
-                            video_counter = Convert.ToInt32(s.Split(new char[] { ':', ',', ' ' })[0], 10);
+                            subtitle_number = Convert.ToInt32(s.Split(new char[] { ':', ',', ' ' })[0], 10);
                             state = ParseState.Time;
                             break;
                         case ParseState.Time:
@@ -98,12 +98,12 @@ namespace NSubtitles
         public static void WriteFile(string filename, List<Subtitle> subs)
         {
             TextWriter tw = new StreamWriter(filename);
-            int video_counter = 1;
+            int subtitle_number = 1;
             foreach (Subtitle sub in subs)
             {
                 TimeSpan ts1 = new TimeSpan(sub.Begin.Time * TimeSpan.TicksPerMillisecond);
                 TimeSpan ts2 = new TimeSpan(sub.End.Time * TimeSpan.TicksPerMillisecond);
-                tw.WriteLine(video_counter.ToString());
+                tw.WriteLine(subtitle_number.ToString());
                 // Fields are written without zero padding, for example "0:1:2,5" for 62005 ms;
                 // ParseSrtFile reads that back, since it converts each field as a number. Hours
                 // above 23 are dropped because TimeSpan.Hours leaves out whole days.
@@ -124,7 +124,7 @@ namespace NSubtitles
                 tw.WriteLine(ts2.Milliseconds.ToString());
                 tw.WriteLine(sub.Text);
                 tw.WriteLine("");
-                video_counter++;
+                subtitle_number++;
             }
             tw.Close();
         }
