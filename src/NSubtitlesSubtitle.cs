@@ -63,7 +63,7 @@ namespace NSubtitles
     }
 
     /// <summary>
-    /// Orders.
+    /// Orders subtitle actions by time.
     /// </summary>
     public class SubtitleActionComparer : IComparer<SubtitleAction>
     {
@@ -95,7 +95,7 @@ namespace NSubtitles
     }
 
     /// <summary>
-    /// Orders.
+    /// Orders subtitles by begin time.
     /// </summary>
     public class SubtitleComparer : IComparer<Subtitle>
     {
